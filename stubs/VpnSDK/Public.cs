@@ -143,48 +143,28 @@ namespace VpnSDK.Public
 
     public class OpenVpnConnectionConfigurationBuilder
     {
-        private readonly ConnectionConfiguration configuration = new ConnectionConfiguration { ConnectionType = NetworkConnectionType.OpenVpn };
+        public OpenVpnConnectionConfigurationBuilder SetScramble(bool scramble) => this;
 
-        public OpenVpnConnectionConfigurationBuilder SetScramble(bool scramble)
-        {
-            configuration.Scramble = scramble;
-            return this;
-        }
+        public OpenVpnConnectionConfigurationBuilder SetNetworkProtocol(NetworkProtocolType protocol) => this;
 
-        public OpenVpnConnectionConfigurationBuilder SetNetworkProtocol(NetworkProtocolType protocol)
-        {
-            configuration.Protocol = protocol;
-            return this;
-        }
+        public OpenVpnConnectionConfigurationBuilder SetCipher(OpenVpnCipherType cipher) => this;
 
-        public OpenVpnConnectionConfigurationBuilder SetCipher(OpenVpnCipherType cipher)
-        {
-            configuration.Cipher = cipher;
-            return this;
-        }
-
-        public IConnectionConfiguration Build() => configuration;
+        public IConnectionConfiguration Build() => new ConnectionConfiguration();
     }
 
     public class RasConnectionConfigurationBuilder
     {
-        private readonly ConnectionConfiguration configuration = new ConnectionConfiguration();
+        public RasConnectionConfigurationBuilder SetConnectionType(NetworkConnectionType connectionType) => this;
 
-        public RasConnectionConfigurationBuilder SetConnectionType(NetworkConnectionType connectionType)
-        {
-            configuration.ConnectionType = connectionType;
-            return this;
-        }
-
-        public IConnectionConfiguration Build() => configuration;
+        public IConnectionConfiguration Build() => new ConnectionConfiguration();
     }
 
+    /// <summary>
+    /// There is no device to configure here, so like SDKBuilder's settings the connection's are
+    /// not kept.
+    /// </summary>
     internal class ConnectionConfiguration : IConnectionConfiguration
     {
-        public NetworkConnectionType ConnectionType { get; set; }
-        public NetworkProtocolType Protocol { get; set; }
-        public OpenVpnCipherType Cipher { get; set; }
-        public bool Scramble { get; set; }
     }
 
     internal class Location : ILocation
